@@ -64,6 +64,11 @@ namespace IPFinder
             icoAbout.Click += new EventHandler(icoAbout_Click);
             appBar.Buttons.Add(icoAbout);
 
+            ApplicationBarMenuItem miSettings = new ApplicationBarMenuItem();
+            miSettings.Text = "Settings";
+            miSettings.Click += new EventHandler(miSettings_Click);
+            appBar.MenuItems.Add(miSettings);
+
             this.ApplicationBar = appBar;
             this.ApplicationBar.IsMenuEnabled = true;
         }

@@ -69,7 +69,7 @@ namespace Microsoft.Phone.Controls
         {
             string[] parts = source.OriginalString.Split('?');
             Assembly app = Application.Current.GetType().Assembly;
-            Stream view = app.GetManifestResourceStream(parts[0].TrimStart('/'));
+            using Stream view = app.GetManifestResourceStream(parts[0].TrimStart('/'));
 
             if (view == null)
             {

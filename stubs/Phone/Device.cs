@@ -145,14 +145,19 @@ namespace Stubs
 
             internal BlockingCollection<Action> Queue { get; } = new BlockingCollection<Action>();
 
-            // Pending is read first: a completion is posted before its operation counts as completed.
             internal bool Idle => Volatile.Read(ref pending) == 0 && Queue.Count == 0;
 
             public override void Post(SendOrPostCallback d, object state) => Queue.Add(() => d(state));
 
             public override void OperationStarted() => Interlocked.Increment(ref pending);
 
-            public override void OperationCompleted() => Interlocked.Decrement(ref pending);
+            // An operation counts as completed only after its completion is posted, and that may
+            // already have run: an empty work item makes the device look at Idle again.
+            public override void OperationCompleted()
+            {
+                Interlocked.Decrement(ref pending);
+                Queue.Add(() => { });
+            }
         }
     }
 }

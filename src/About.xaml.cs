@@ -18,6 +18,9 @@ namespace IPFinder
             dt.Interval = new TimeSpan(0, 0, 30);
             dt.Tick += new EventHandler(dt_Tick);
             dt.Start();
+            // Runs only while the page is shown, so a page left by Back isn't kept alive.
+            Loaded += (s, e) => dt.Start();
+            Unloaded += (s, e) => dt.Stop();
 
             // The license is checked once, when the page is built, so a purchase made while this
             // page is open shows only after it is built again.

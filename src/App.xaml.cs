@@ -15,8 +15,8 @@ namespace IPFinder
     {
         /// <summary>
         /// True means pages must reload their data: set on fresh launch, on resume after
-        /// tombstoning, and by the main page before showing history; the back handlers on the
-        /// history and about pages clear it.
+        /// tombstoning, by a new main page, and by the main page before showing history; the back
+        /// handlers on the history and about pages clear it.
         /// </summary>
         public static Boolean WasTombstoned { get; set; }
 

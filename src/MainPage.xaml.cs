@@ -38,6 +38,10 @@ namespace IPFinder
 
             InitializeAppBar();
             wc.OpenReadCompleted += new OpenReadCompletedEventHandler(wc_OpenReadCompleted);
+
+            // A new page, as after tombstoning, has no address yet, even when Back from another
+            // page has just cleared the flag.
+            App.WasTombstoned = true;
         }
 
         private void InitializeAppBar()
@@ -75,7 +79,8 @@ namespace IPFinder
 
         /// <summary>
         /// A fetch only runs when WasTombstoned is true, which App sets on launch and on resume
-        /// after tombstoning, and the history button also sets it before leaving this page.
+        /// after tombstoning, a new page sets, and the history button also sets before leaving
+        /// this page.
         /// </summary>
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
@@ -149,9 +154,26 @@ namespace IPFinder
                 return;
             }
 
-            // Only the transport error is checked; malformed XML from the service throws here
-            // rather than showing the no-connection message.
-            XElement feedXML = XElement.Load(e.Result);
+            XElement feedXML;
+
+            // Content that isn't XML, such as a network's sign-in page, shows the no-connection
+            // message too.
+            try
+            {
+                using (System.IO.Stream result = e.Result)
+                {
+                    feedXML = XElement.Load(result);
+                }
+            }
+            catch (System.Xml.XmlException)
+            {
+                tbMyIP.FontSize = 28;
+                tbMyIP.Text = "No network connection available!";
+                tbIPInfo.Text = string.Empty;
+                tbIPLocWarning.Visibility = System.Windows.Visibility.Collapsed;
+                return;
+            }
+
             XDocument xdoc = XDocument.Parse(feedXML.ToString());
             StringBuilder sb = new StringBuilder();
 

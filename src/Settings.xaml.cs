@@ -17,6 +17,9 @@ namespace IPFinder
             dt.Interval = new TimeSpan(0, 0, 30);
             dt.Tick += new EventHandler(dt_Tick);
             dt.Start();
+            // Runs only while the page is shown, so a page left by Back isn't kept alive.
+            Loaded += (s, e) => dt.Start();
+            Unloaded += (s, e) => dt.Stop();
 
             if (MainPage.CheckIsTrial())
             {

@@ -3,6 +3,7 @@
 // button or menu item of that text, or the keys back, switch and tombstone.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -96,6 +97,7 @@ namespace Stubs
                     Service.OnDeactivated();
                     Activator.CreateInstance(Application.Current.GetType());
                     Service.OnActivated(false);
+                    Frame.Journal = new Queue<Uri>(page.NavigationService.Pages.Skip(1).Select(p => p.Source));
                     Frame.Navigate(page.Source);
                     return true;
             }

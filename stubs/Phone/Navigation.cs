@@ -40,6 +40,10 @@ namespace Microsoft.Phone.Controls
 
         public event EventHandler<CancelEventArgs> BackKeyPress;
 
+        public event EventHandler<RoutedEventArgs> Loaded;
+
+        public event EventHandler<RoutedEventArgs> Unloaded;
+
         internal Uri Source { get; set; }
 
         protected internal virtual void OnNavigatedTo(NavigationEventArgs e)
@@ -50,11 +54,25 @@ namespace Microsoft.Phone.Controls
         {
             BackKeyPress?.Invoke(this, e);
         }
+
+        /// <summary>
+        /// Loaded when the page comes on screen, unloaded when another page or Back takes its place.
+        /// </summary>
+        internal void OnShown(bool shown)
+        {
+            (shown ? Loaded : Unloaded)?.Invoke(this, new RoutedEventArgs());
+        }
     }
 
     public class PhoneApplicationFrame
     {
         internal Stack<PhoneApplicationPage> Pages { get; } = new Stack<PhoneApplicationPage>();
+
+        /// <summary>
+        /// After a tombstone, the addresses of the pages that were below, top first; Back builds
+        /// them anew.
+        /// </summary>
+        internal Queue<Uri> Journal { get; set; } = new Queue<Uri>();
 
         public event EventHandler<NavigationEventArgs> Navigated;
 
@@ -85,7 +103,11 @@ namespace Microsoft.Phone.Controls
             foreach (string[] pair in parts.Skip(1).SelectMany(q => q.Split('&')).Select(p => p.Split('=')))
                 page.NavigationContext.QueryString[pair[0]] = Uri.UnescapeDataString(pair[1]);
 
+            if (Pages.Count > 0)
+                Pages.Peek().OnShown(false);
+
             Pages.Push(page);
+            page.OnShown(true);
             ShowCurrent();
             return true;
         }
@@ -107,11 +129,12 @@ namespace Microsoft.Phone.Controls
             if (e.Cancel)
                 return true;
 
-            Pages.Pop();
+            Pages.Pop().OnShown(false);
 
             if (Pages.Count == 0)
-                return false;
+                return Journal.Count > 0 && Navigate(Journal.Dequeue());
 
+            Pages.Peek().OnShown(true);
             ShowCurrent();
             return true;
         }

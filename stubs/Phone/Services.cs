@@ -109,20 +109,27 @@ namespace System.Windows.Threading
 {
     public class DispatcherTimer
     {
-        // Keeps started timers alive; nothing stops them, as on the phone while the app runs.
-        static readonly List<Timer> Started = new List<Timer>();
+        // Keeps started timers alive until they are stopped, as on the phone while the app runs.
+        static readonly Dictionary<DispatcherTimer, Timer> Started = new Dictionary<DispatcherTimer, Timer>();
 
         public TimeSpan Interval { get; set; }
 
         public event EventHandler Tick;
 
         /// <summary>
-        /// Ticks on the UI thread that started the timer.
+        /// Ticks on the UI thread that started the timer; a timer that runs goes on as it is.
         /// </summary>
         public void Start()
         {
             SynchronizationContext ui = SynchronizationContext.Current;
-            Started.Add(new Timer(_ => ui.Post(__ => Tick?.Invoke(this, EventArgs.Empty), null), null, Interval, Interval));
+            if (!Started.ContainsKey(this))
+                Started[this] = new Timer(_ => ui.Post(__ => Tick?.Invoke(this, EventArgs.Empty), null), null, Interval, Interval);
+        }
+
+        public void Stop()
+        {
+            if (Started.Remove(this, out Timer timer))
+                timer.Dispose();
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Phone.Marketplace;
@@ -91,11 +92,25 @@ namespace IPFinder.Tests
         [Fact]
         public void RefreshWithoutTheServiceSaysSoAndKeepsAddToHistDisabled()
         {
-            string output = Run(() => service.Stop(), "Refresh", "Add to Hist",
+            var portal = new TcpListener(IPAddress.Loopback, 0);
+            portal.Start();
+            portal.AcceptTcpClientAsync().ContinueWith(client =>
+            {
+                var request = new StreamReader(client.Result.GetStream());
+                while (request.ReadLine() != "")
+                {
+                }
+                client.Result.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\n<html>Sign in"));
+                client.Result.Close();
+            });
+
+            string output = Run(() => { WebRequest.DefaultWebProxy = new WebProxy("http://" + portal.LocalEndpoint); }, "Refresh",
+                () => { WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port); service.Stop(); }, "Refresh", "Add to Hist",
                 () => { service = FreeGeoIp.Program.Start(Port, Table); }, "Refresh");
             string[] screens = output.Split("----");
 
             Assert.Contains(screens, s => s.Contains("No network connection available!\n[ad #1]\napp bar: Refresh | Add to Hist (disabled)"));
+            Assert.Contains(screens, s => s.Contains("No network connection available!\n[ad #2]\napp bar: Refresh | Add to Hist (disabled)"));
             Assert.Contains("Add to Hist is disabled", output);
             Assert.False(settings.Contains("IPHistory"));
             Assert.Contains("127.0.0.1\nNetwork Type", LastScreen(output));
@@ -110,6 +125,7 @@ namespace IPFinder.Tests
             Assert.Single(Regex.Matches(output.Remove(output.IndexOf("FastAppSwitch")), "FetchIP"));
             Assert.Matches(@"^FastAppSwitch\nmtiks: stop\nmtiks: start\nmtiks: TombstoneReturn\nmtiks: FetchIP\n", switched);
             Assert.Contains("127.0.0.1\nNetwork Type", LastScreen(output));
+            Assert.Equal(3, Regex.Matches(Run("About", "tombstone", "back", "History", "tombstone", "back"), @"my ip\n127\.0\.0\.1\n").Count);
         }
 
         [Fact]

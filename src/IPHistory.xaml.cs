@@ -39,10 +39,9 @@ namespace IPFinder
 
                 if (settings.Contains("IPHistory"))
                 {
-                    var x = settings["IPHistory"];
                     // Splitting leaves an empty last item after the final ';', which the blank
                     // check below drops.
-                    string[] strListFinal = x.ToString().Split(';');
+                    string[] strListFinal = settings["IPHistory"].ToString().Split(';');
 
                     for (int i = 0; i < strListFinal.Length; i++)
                     {

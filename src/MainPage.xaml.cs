@@ -258,22 +258,19 @@ namespace IPFinder
 
         private void icoAddToHistory_Click(object sender, EventArgs e)
         {
-            string tmp;
             // Each entry ends with ';', which IPHistory uses to split entries, so a ';' in the
             // text would split one entry in two.
-            string x = DateTime.Now.ToString() + " => " + tbMyIP.Text + ";";
-
-            tmp = x;
+            string history = DateTime.Now.ToString() + " => " + tbMyIP.Text + ";";
 
             if (settings.Contains("IPHistory"))
             {
                 // New entries are put in front, so history lists newest first.
-                tmp += settings["IPHistory"];
-                settings["IPHistory"] = tmp;
+                history += settings["IPHistory"];
+                settings["IPHistory"] = history;
             }
             else
             {
-                settings.Add("IPHistory", tmp);
+                settings.Add("IPHistory", history);
             }
 
             // Saves right away so the entry survives the app being closed or tombstoned.

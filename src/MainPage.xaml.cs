@@ -154,7 +154,7 @@ namespace IPFinder
                 return;
             }
 
-            XElement feedXML;
+            XDocument xdoc;
 
             // Content that isn't XML, such as a network's sign-in page, shows the no-connection
             // message too.
@@ -162,7 +162,7 @@ namespace IPFinder
             {
                 using (System.IO.Stream result = e.Result)
                 {
-                    feedXML = XElement.Load(result);
+                    xdoc = XDocument.Load(result);
                 }
             }
             catch (System.Xml.XmlException)
@@ -174,7 +174,6 @@ namespace IPFinder
                 return;
             }
 
-            XDocument xdoc = XDocument.Parse(feedXML.ToString());
             StringBuilder sb = new StringBuilder();
 
             // Each loop writes whatever elements the service returns; if an element is absent its

@@ -106,7 +106,7 @@ namespace IPFinder
             {
                 // Both checks must pass: the general availability flag and a phone interface type
                 // other than none.
-                if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() && Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType.ToString().ToUpper() != "NONE")
+                if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() && Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType != NetworkInterfaceType.None)
                 {
                     // If a request is already in flight this call does nothing, leaving the
                     // "Refreshing..." text from the first call.
